@@ -1,0 +1,18 @@
+// Sustituto (stand-in) de la interfaz IAppServer de la biblioteca de tipos MIDAS/DataSnap,
+// que ningún registro de paquetes sirve. Solo declara los miembros que KGnPapai implementa.
+namespace Midas
+{
+    /// <summary>
+    /// Interfaz del servidor de aplicaciones MIDAS (sustituto)
+    /// </summary>
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(string ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+        object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
+    }
+}
