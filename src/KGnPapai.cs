@@ -149,12 +149,13 @@ namespace KGnPapaiBD
         /// <returns></returns>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            // DBNull becomes { "" }; any other non-array value makes the cast throw
-            // InvalidCastException, which the catch below reports as a COMException.
-            object[] data = !(Data is DBNull) ? (object[])Data : new object[] { "" };
+            object[] data = null;
 
             try
             {
+                // DBNull becomes { "" }; any other non-array value makes the cast throw
+                // InvalidCastException, which the catch below reports as a COMException.
+                data = !(Data is DBNull) ? (object[])Data : new object[] { "" };
                 return com.AS_DataRequest(ProviderName, data);
             }
             catch (FaultException f)
