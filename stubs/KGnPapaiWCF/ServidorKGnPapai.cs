@@ -115,6 +115,14 @@ namespace KGnPapaiWCF
             return FilasAS("pragma table_info(\"" + tabla + "\")", new object[0]).Select(f => f[1].ToString()).ToArray();
         }
 
+        /// <summary>
+        /// Un parámetro nulo, vacío o DBNull no se liga
+        /// </summary>
+        private static bool Vacio(object valor)
+        {
+            return valor == null || "".Equals(valor) || valor is DBNull;
+        }
+
         private static string Linea(IEnumerable<object> valores)
         {
             return string.Join("\t", valores.Select(v => Convert.ToString(v)));
@@ -216,7 +224,7 @@ namespace KGnPapaiWCF
         {
             Sesion();
             string sql = string.IsNullOrEmpty(CommandText) ? "select * from \"" + ProviderName + "\"" : CommandText;
-            var filas = FilasAS(sql, (Params ?? new object[0]).Where(p => p != null && !"".Equals(p) && !(p is DBNull)), Count);
+            var filas = FilasAS(sql, (Params ?? new object[0]).Where(p => !Vacio(p)), Count);
             RecsOut = filas.Count;
             return Paquete(filas);
         }
@@ -236,8 +244,7 @@ namespace KGnPapaiWCF
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             Sesion();
-            bool vacio = Params == null || "".Equals(Params) || Params is DBNull;
-            FilasAS(CommandText, vacio ? new object[0] : new[] { Params });
+            FilasAS(CommandText, Vacio(Params) ? new object[0] : new[] { Params });
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
