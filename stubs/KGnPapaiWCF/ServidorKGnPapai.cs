@@ -224,7 +224,7 @@ namespace KGnPapaiWCF
         {
             Sesion();
             string sql = string.IsNullOrEmpty(CommandText) ? "select * from \"" + ProviderName + "\"" : CommandText;
-            var filas = FilasAS(sql, (Params ?? new object[0]).Where(p => !Vacio(p)), Count);
+            var filas = FilasAS(sql, Params.Where(p => !Vacio(p)), Count);
             RecsOut = filas.Count;
             return Paquete(filas);
         }
