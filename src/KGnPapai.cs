@@ -632,8 +632,10 @@ namespace KGnPapaiBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one; only the latest
-            // channel is closed by Dispose.
+            // Each call aborts the previous channel and its connection before replacing it; the
+            // latest channel is closed by Dispose.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IPayrollServiceContract>(valueA, valueB).Channel;
         }
 
