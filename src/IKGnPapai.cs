@@ -12,9 +12,9 @@ namespace KGnPapaiBD
         /// <summary>
         /// Set_Appserver
         /// </summary>
-        /// <param name="valueA"></param>
-        /// <param name="valueB"></param>
-        void Set_Appserver(string valueA, string valueB);
+        /// <param name="dominio"></param>
+        /// <param name="puerto"></param>
+        void Set_Appserver(string dominio, string puerto);
         /// <summary>
         /// ProgramLogin
         /// </summary>

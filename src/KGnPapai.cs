@@ -36,11 +36,11 @@ namespace KGnPapaiBD
         /// <summary>
         /// El dominio del servidor
         /// </summary>
-        private string g_valueA;
+        private string g_dominio;
         /// <summary>
         /// El puerto del servidor
         /// </summary>
-        private string g_valueB;
+        private string g_puerto;
 
         /// <summary>
         /// Método que aplica las actualizaciones por medio del WCF. Reintenta 
@@ -606,7 +606,7 @@ namespace KGnPapaiBD
         {
             // Reconnect uses the domain and port saved by the last Set_Appserver call, so
             // Set_Appserver must have run once before any retry path can rebuild the channel.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_dominio, g_puerto);
             // Login is replayed with the payload saved by the last ProgramLogin. A result of 1 is
             // treated as a failed re-login and surfaced as a COMException carrying the server's
             // error text. If the reconnect itself fails with a communication or timeout error,
@@ -626,17 +626,17 @@ namespace KGnPapaiBD
         /// <summary>
         /// Método para generar la conexión del WCF
         /// </summary>
-        /// <param name="valueA"></param>
-        /// <param name="valueB"></param>
-        public void Set_Appserver(string valueA, string valueB)
+        /// <param name="dominio"></param>
+        /// <param name="puerto"></param>
+        public void Set_Appserver(string dominio, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_dominio = dominio;
+            g_puerto = puerto;
             // Each call aborts the previous channel and its connection before replacing it; the
             // latest channel is closed by Dispose.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IPayrollServiceContract>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IPayrollServiceContract>(dominio, puerto).Channel;
         }
 
         /// <summary>
