@@ -31,7 +31,7 @@ namespace KGnPapaiBD
         /// <summary>
         /// Mensaje que se muestra cuando la sesión ha expirado
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeSesionExpirada = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// El dominio del servidor
@@ -173,7 +173,7 @@ namespace KGnPapaiBD
             {
                 // Unlike ApplyUpdates and GetRecords, a timeout here is not retried; it is
                 // reported with the session-expired message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -203,7 +203,7 @@ namespace KGnPapaiBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -235,7 +235,7 @@ namespace KGnPapaiBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -269,7 +269,7 @@ namespace KGnPapaiBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -302,7 +302,7 @@ namespace KGnPapaiBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -380,11 +380,11 @@ namespace KGnPapaiBD
             {
                 // Generic does not reconnect; communication errors and timeouts are both reported
                 // with the session-expired message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -408,11 +408,11 @@ namespace KGnPapaiBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -436,11 +436,11 @@ namespace KGnPapaiBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -472,11 +472,11 @@ namespace KGnPapaiBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -505,11 +505,11 @@ namespace KGnPapaiBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
@@ -538,11 +538,11 @@ namespace KGnPapaiBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
             }
             catch (Exception e)
             {
