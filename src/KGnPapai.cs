@@ -107,7 +107,7 @@ namespace KGnPapaiBD
 
             // The contract takes object[]; a single non-array value is wrapped as a one-element
             // array. DBNull has already become "" above, so it arrives here as { "" }.
-            object[] Params2 = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+            object[] Params2 = Params as object[] ?? new object[] { Params };
            
             try
             {
@@ -496,8 +496,7 @@ namespace KGnPapaiBD
                 // A non-array input makes the cast throw InvalidCastException, which the general
                 // catch reports as a COMException.
                 object[] data = (object[])pDataIN;
-                int res = com.GenerarRMT(data);
-                return res;
+                return com.GenerarRMT(data);
             }
             catch (FaultException f)
             {
