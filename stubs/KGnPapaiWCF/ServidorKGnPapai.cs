@@ -22,6 +22,10 @@ namespace KGnPapaiWCF
         /// Base en memoria, una para todo el proceso
         /// </summary>
         private static readonly SqliteConnection baseDatos = AbrirBase();
+        /// <summary>
+        /// Canales de las sesiones abiertas, para poder cortarlas
+        /// </summary>
+        private static readonly List<IContextChannel> sesiones = new List<IContextChannel>();
 
         /// <summary>
         /// Usuario que inició sesión
@@ -42,6 +46,25 @@ namespace KGnPapaiWCF
                 "net.tcp://localhost:" + puerto + "/KGnPapaiWCF");
             host.Open();
             return host;
+        }
+
+        public ServidorKGnPapai()
+        {
+            lock (sesiones)
+                sesiones.Add(OperationContext.Current.Channel);
+        }
+
+        /// <summary>
+        /// Corta todas las sesiones abiertas, como cuando el servidor las da por vencidas
+        /// </summary>
+        public static void CortarSesiones()
+        {
+            lock (sesiones)
+            {
+                foreach (var canal in sesiones)
+                    canal.Abort();
+                sesiones.Clear();
+            }
         }
 
         public static void Main(string[] args)

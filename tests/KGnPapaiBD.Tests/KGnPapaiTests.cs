@@ -22,9 +22,13 @@ namespace KGnPapaiBD.Tests
             Host = ServidorKGnPapai.Abrir(Puerto);
         }
 
+        /// <summary>
+        /// Corta las sesiones y cierra el host; en Mono, abortarlo compite con su hilo de escucha y puede tumbar o colgar el proceso
+        /// </summary>
         public void Dispose()
         {
-            Host.Abort();
+            ServidorKGnPapai.CortarSesiones();
+            Host.Close();
         }
     }
 
@@ -169,32 +173,23 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void SesionCaida_ReconectaYRepiteElLogin()
         {
-            int propio = PuertoLibre();
-            var host = ServidorKGnPapai.Abrir(propio);
-            try
-            {
-                var papai = Conectar(propio);
-                Sql(papai, "create table reco(a)");
-                object dueno = null, parametros = DBNull.Value, filas;
-                string error;
-                int n;
-                host.Abort(); host = ServidorKGnPapai.Abrir(propio);
-                Assert.Equal(0, papai.EjecutarSQL(new object[] { "select 'nueva'" }, out filas, out error));
-                Assert.Equal(new object[] { "nueva" }, filas);
-                host.Abort(); host = ServidorKGnPapai.Abrir(propio);
-                Assert.Equal(DBNull.Value, papai.AS_ApplyUpdates("reco", Encoding.UTF8.GetBytes("9\n"), -1, out n, ref dueno));
-                host.Abort(); host = ServidorKGnPapai.Abrir(propio);
-                Assert.Equal("9\n", Texto(papai.AS_GetRecords("reco", -1, out n, 0, "", ref parametros, ref dueno)));
+            var papai = Conectar(puerto);
+            Sql(papai, "create table reco(a)");
+            object dueno = null, parametros = DBNull.Value, filas;
+            string error;
+            int n;
+            ServidorKGnPapai.CortarSesiones();
+            Assert.Equal(0, papai.EjecutarSQL(new object[] { "select 'nueva'" }, out filas, out error));
+            Assert.Equal(new object[] { "nueva" }, filas);
+            ServidorKGnPapai.CortarSesiones();
+            Assert.Equal(DBNull.Value, papai.AS_ApplyUpdates("reco", Encoding.UTF8.GetBytes("9\n"), -1, out n, ref dueno));
+            ServidorKGnPapai.CortarSesiones();
+            Assert.Equal("9\n", Texto(papai.AS_GetRecords("reco", -1, out n, 0, "", ref parametros, ref dueno)));
 
-                var sinClave = Conectar(propio, "");
-                host.Abort(); host = ServidorKGnPapai.Abrir(propio);
-                var ex = Assert.Throws<COMException>(() => sinClave.EjecutarSQL(new object[] { "select 1" }, out filas, out error));
-                Assert.Equal("Usuario o clave vacíos", ex.Message);
-            }
-            finally
-            {
-                host.Abort();
-            }
+            var sinClave = Conectar(puerto, "");
+            ServidorKGnPapai.CortarSesiones();
+            var ex = Assert.Throws<COMException>(() => sinClave.EjecutarSQL(new object[] { "select 1" }, out filas, out error));
+            Assert.Equal("Usuario o clave vacíos", ex.Message);
         }
 
         [Fact]
@@ -211,10 +206,8 @@ namespace KGnPapaiBD.Tests
             Assert.Contains("InvalidCastException", Assert.Throws<COMException>(() => papai.AsignaEmpresa("E01")).Message);
             Assert.Contains("InvalidCastException", Assert.Throws<COMException>(() => papai.AS_DataRequest("x", "a")).Message);
 
-            int propio = PuertoLibre();
-            var host = ServidorKGnPapai.Abrir(propio);
-            var caido = Conectar(propio);
-            host.Abort();
+            var caido = Conectar(puerto);
+            ServidorKGnPapai.CortarSesiones();
             Assert.Contains(Expirado, Assert.Throws<COMException>(() => caido.Generic(DBNull.Value, out datos)).Message);
         }
 
