@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -32,10 +33,11 @@ namespace KGnPapaiBD.Tests
         }
     }
 
-    public class KGnPapaiTests : IClassFixture<ServidorFixture>
+    public class KGnPapaiTests : IClassFixture<ServidorFixture>, IDisposable
     {
         private const string Expirado = "El tiempo de inactividad ha sido superado";
         private readonly int puerto;
+        private readonly List<KGnPapai> clientes = new List<KGnPapai>();
 
         public KGnPapaiTests(ServidorFixture servidor)
         {
@@ -51,10 +53,28 @@ namespace KGnPapaiBD.Tests
             return puerto;
         }
 
-        private static KGnPapai Conectar(int puerto, string clave = "x")
+        /// <summary>
+        /// Cierra los clientes de la prueba, cuya sesión pudo haber sido cortada. En Mono, si el
+        /// recolector cierra sus sockets, el servidor del mismo proceso puede perder una conexión
+        /// entrante y su cliente espera para siempre
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var papai in clientes)
+                try { papai.Dispose(); } catch (Exception) { }
+        }
+
+        private KGnPapai Nuevo()
         {
             var papai = new KGnPapai();
             papai.Set_Appserver("localhost", puerto.ToString());
+            clientes.Add(papai);
+            return papai;
+        }
+
+        private KGnPapai Conectar(string clave = "x")
+        {
+            var papai = Nuevo();
             object datos;
             string error;
             papai.ProgramLogin(new object[] { "marta", clave }, out datos, out error);
@@ -77,8 +97,7 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void ProgramLogin_DevuelveElUsuarioYRechazaLaClaveVacia()
         {
-            var papai = new KGnPapai();
-            papai.Set_Appserver("localhost", puerto.ToString());
+            var papai = Nuevo();
             object datos;
             string error;
             Assert.Equal(0, papai.ProgramLogin(new object[] { "marta", "x" }, out datos, out error));
@@ -90,7 +109,7 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void AsignaEmpresaYGeneric()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             papai.AsignaEmpresa(new object[] { "E01" });
             object datos;
             Assert.Equal(2, papai.Generic(new object[] { 5, "a" }, out datos));
@@ -102,14 +121,14 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void BuscarFechaServidor_EsAhora()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             Assert.InRange(papai.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
 
         [Fact]
         public void ActualizarSalidasYBuscarPathProgramaArreglo()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             papai.ActualizarSalidas("NOM01");
             Assert.Contains("marta\tNOM01", Sql(papai, "select usuario, programa from salidas"));
             object rutas;
@@ -120,13 +139,13 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void GenerarRMT_CuentaLosDatos()
         {
-            Assert.Equal(3, Conectar(puerto).GenerarRMT(new object[] { 1, 2, 3 }));
+            Assert.Equal(3, Conectar().GenerarRMT(new object[] { 1, 2, 3 }));
         }
 
         [Fact]
         public void EjecutarSQL_ConParametrosYConError()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             Sql(papai, "create table sql1(a, b)");
             Sql(papai, "insert into sql1 values (?, ?)", 7, "siete");
             Assert.Equal(new object[] { "siete\t42" }, Sql(papai, "select b, a*6 from sql1"));
@@ -139,7 +158,7 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void Proveedores_Lectura()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             Sql(papai, "create table prov(id, nombre)");
             Sql(papai, "insert into prov values (1, 'uno'), (2, 'dos'), (3, 'tres')");
             Assert.Contains("prov\n", Texto(papai.AS_GetProviderNames()));
@@ -157,7 +176,7 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void Proveedores_Escritura()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             Sql(papai, "create table upd(a, b)");
             int errores;
             object dueno = null;
@@ -173,7 +192,7 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void SesionCaida_ReconectaYRepiteElLogin()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             Sql(papai, "create table reco(a)");
             object dueno = null, parametros = DBNull.Value, filas;
             string error;
@@ -186,7 +205,7 @@ namespace KGnPapaiBD.Tests
             ServidorKGnPapai.CortarSesiones();
             Assert.Equal("9\n", Texto(papai.AS_GetRecords("reco", -1, out n, 0, "", ref parametros, ref dueno)));
 
-            var sinClave = Conectar(puerto, "");
+            var sinClave = Conectar("");
             ServidorKGnPapai.CortarSesiones();
             var ex = Assert.Throws<COMException>(() => sinClave.EjecutarSQL(new object[] { "select 1" }, out filas, out error));
             Assert.Equal("Usuario o clave vacíos", ex.Message);
@@ -195,18 +214,17 @@ namespace KGnPapaiBD.Tests
         [Fact]
         public void Fallas_SonCOMException()
         {
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             object dueno = null, parametros = DBNull.Value, datos;
             int recs;
             Assert.Contains("syntax error", Assert.Throws<COMException>(() => papai.AS_GetRecords("x", -1, out recs, 0, "selec mal", ref parametros, ref dueno)).Message);
-            var sinLogin = new KGnPapai();
-            sinLogin.Set_Appserver("localhost", puerto.ToString());
+            var sinLogin = Nuevo();
             Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => sinLogin.GenerarRMT(new object[0])).Message);
             Assert.Contains("InvalidCastException", Assert.Throws<COMException>(() => papai.GenerarRMT(5)).Message);
             Assert.Contains("InvalidCastException", Assert.Throws<COMException>(() => papai.AsignaEmpresa("E01")).Message);
             Assert.Contains("InvalidCastException", Assert.Throws<COMException>(() => papai.AS_DataRequest("x", "a")).Message);
 
-            var caido = Conectar(puerto);
+            var caido = Conectar();
             ServidorKGnPapai.CortarSesiones();
             Assert.Contains(Expirado, Assert.Throws<COMException>(() => caido.Generic(DBNull.Value, out datos)).Message);
         }
@@ -215,7 +233,7 @@ namespace KGnPapaiBD.Tests
         public void Dispose_CierraElCanal()
         {
             new KGnPapai().Dispose();
-            var papai = Conectar(puerto);
+            var papai = Conectar();
             papai.Dispose();
             object datos;
             Assert.Throws<COMException>(() => papai.Generic(DBNull.Value, out datos));
