@@ -15,7 +15,7 @@ namespace KGnPapaiBD.Tests
     /// </summary>
     public class ServidorFixture : IDisposable
     {
-        public readonly int Puerto = KGnPapaiTests.PuertoLibre();
+        public readonly int Puerto = PuertoLibre();
         public readonly ServiceHost Host;
 
         public ServidorFixture()
@@ -23,8 +23,17 @@ namespace KGnPapaiBD.Tests
             Host = ServidorKGnPapai.Abrir(Puerto);
         }
 
+        private static int PuertoLibre()
+        {
+            var escucha = new TcpListener(IPAddress.Loopback, 0);
+            escucha.Start();
+            int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
+            escucha.Stop();
+            return puerto;
+        }
+
         /// <summary>
-        /// Corta las sesiones y cierra el host; en Mono, abortarlo compite con su hilo de escucha y puede tumbar o colgar el proceso
+        /// Corta las sesiones y cierra el host; en Mono, abortarlo compite con su hilo de escucha y puede tumbar el proceso
         /// </summary>
         public void Dispose()
         {
@@ -42,15 +51,6 @@ namespace KGnPapaiBD.Tests
         public KGnPapaiTests(ServidorFixture servidor)
         {
             puerto = servidor.Puerto;
-        }
-
-        public static int PuertoLibre()
-        {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
-            escucha.Stop();
-            return puerto;
         }
 
         /// <summary>
